@@ -1,0 +1,3 @@
+namespace Bot.Library.Dialogs.Steps;
+
+public class MoveToNextStep : IStepResult;
