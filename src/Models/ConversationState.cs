@@ -212,6 +212,8 @@ public class ConversationState : ITimestamped, INotifyPropertyChanged
         // The step is restored before LoadStateData, so a resumable dialog reads its inputs with
         // the correct step already set.
         ActualDialog.CurrentStep = DialogStep;
+        // Only a waiting dialog is ever persisted, so that is the state it comes back in.
+        ActualDialog.State = DialogState.Waiting;
         if (ActualDialog is IResumeDialog resume)
         {
             resume.LoadStateData(StateData);

@@ -135,6 +135,7 @@ public class TurnTests
         await _host.SendAsync("start steps");
         await _host.PressAsync("ping");
         Assert.Equal("I don't like callbacks in the steps dialog!", _host.LastReply);
+        Assert.Equal("steps", (await _host.ConversationAsync())!.DialogKey);
     }
 
     [Theory]
