@@ -66,9 +66,9 @@ public abstract class BotController
 
         var chatId = message.Chat.Id;
 
-        // One turn at a time per chat: loading, dialog processing and saving all run under the
-        // lock, so two updates for a chat cannot interleave their state.
-        using (await _ct.Locks.AcquireAsync(chatId, cancellationToken))
+        // One turn at a time per user, whose conversation it is in any chat: loading, dialog
+        // processing and saving all run under the lock, so two updates cannot interleave its state.
+        using (await _ct.Locks.AcquireAsync(message.From.Id, cancellationToken))
         {
             /* Hoisted so the outer finally can persist the turn even when loading the
                conversation itself is what throws. */
@@ -120,8 +120,8 @@ public abstract class BotController
             {
                 /* Clean up and notify on failure before the lock is released */
                 await abandonDialogAsync(conversation);
-                // The chat is told while still holding the lock, before the next update for this
-                // chat can start.
+                // The chat is told while still holding the lock, before the next update from this
+                // user can start.
                 await reportFailureAsync(chatId, ex, userInfo, cancellationToken);
             }
             finally
@@ -136,7 +136,7 @@ public abstract class BotController
     private async Task handleCallbackAsync(CallbackQuery query, CancellationToken cancellationToken)
     {
         // The chat ID comes from the message the callback is attached to; without one there is no
-        // chat to lock or reply to.
+        // chat to reply to.
         if (query.Message is null)
         {
             L.LogTrace("Ignoring callback {CallbackId} with no message", query.Id);
@@ -145,7 +145,7 @@ public abstract class BotController
 
         var chatId = query.Message.Chat.Id;
 
-        using (await _ct.Locks.AcquireAsync(chatId, cancellationToken))
+        using (await _ct.Locks.AcquireAsync(query.From.Id, cancellationToken))
         {
             /* Hoisted so the outer finally can persist the turn even when loading the
                conversation itself is what throws. */

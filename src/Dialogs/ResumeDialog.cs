@@ -24,8 +24,9 @@ public abstract class ResumeDialog<T>(IBotMessenger bot, string name) : Dialog(b
         StateData = state;
     }
 
-    public string PersistStateData()
+    public string? PersistStateData()
     {
-        return JsonSerializer.Serialize(StateData);
+        // Nothing is stored while StateData is unset, so the JSON "null" never reaches LoadStateData.
+        return StateData is null ? null : JsonSerializer.Serialize(StateData);
     }
 }

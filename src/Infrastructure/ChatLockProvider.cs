@@ -1,7 +1,8 @@
 namespace Bot.Library.Infrastructure;
 
 /// <summary>
-/// A fixed pool of per-chat locks shared by the whole process. A chat maps to exactly one
+/// A fixed pool of per-chat locks shared by the whole process; BotController passes the user's ID
+/// as the key, since a conversation belongs to the user in every chat. A chat maps to exactly one
 /// stripe, so every update for the same chat funnels through the same semaphore (mutual
 /// exclusion) while different chats almost always land on different stripes and proceed in
 /// parallel.

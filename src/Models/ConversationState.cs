@@ -81,6 +81,7 @@ public class ConversationState : ITimestamped, INotifyPropertyChanged
         if (before == null || !before.Equals(after))
         {
             IsDirty = true;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 

@@ -265,6 +265,7 @@ public class UserInfo : ITimestamped, INotifyPropertyChanged
         if (before == null || !before.Equals(after))
         {
             IsDirty = true;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 

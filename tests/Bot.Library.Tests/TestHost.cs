@@ -7,6 +7,7 @@ using Bot.Library.Infrastructure;
 using Bot.Library.Models;
 using Bot.Library.Stubs;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Telegram.Bot;
 using Telegram.Bot.Types;
 using Telegram.Bot.Types.Enums;
@@ -31,7 +32,7 @@ internal sealed class TestHost
         var services = new ServiceCollection();
         before?.Invoke(services);
         services.AddSingleton<IBotUserStore>(Users);
-        services.AddSingleton<IConversationStore>(Conversations);
+        services.TryAddSingleton<IConversationStore>(Conversations);
         services.AddSingleton<IBotSettingsStore>(Settings);
         services.AddBotEngine(new TelegramBotClient("123456:test-token", new HttpClient(Telegram)), options =>
         {
@@ -51,14 +52,14 @@ internal sealed class TestHost
     public Task<ConversationState?> ConversationAsync(long userId = UserId)
         => Conversations.GetAsync(BotId, userId.ToString());
 
-    public Task SendAsync(string text, long userId = UserId, string firstName = "Ann")
+    public Task SendAsync(string text, long userId = UserId, string firstName = "Ann", long? chatId = null)
         => Get<IBotUpdateDispatcher>().DispatchAsync(new Update
         {
             Message = new Message
             {
                 Date = DateTime.UtcNow,
                 From = new User { Id = userId, FirstName = firstName, Username = "ann_" + userId, LanguageCode = "en" },
-                Chat = new Chat { Id = userId, Type = ChatType.Private },
+                Chat = new Chat { Id = chatId ?? userId, Type = ChatType.Private },
                 Text = text,
             },
         });
@@ -103,11 +104,11 @@ internal sealed class StepsDialog : ResumeDialog<StepsState>
 {
     public StepsDialog(IBotMessenger bot) : base(bot, "steps")
     {
-        StateData = new();
+        // No StateData until the name step needs it, so the first wait is persisted without any.
         AddStep(new MoveOnStep());
-        AddStep(new NameStep(() => StateData!));
-        AddStep(new CityStep(() => StateData!));
-        SetFinalizer(new Greet(() => StateData!));
+        AddStep(new NameStep(() => StateData ??= new()));
+        AddStep(new CityStep(() => StateData ??= new()));
+        SetFinalizer(new Greet(() => StateData ??= new()));
     }
 
     private sealed class NameStep(Func<StepsState> state) : Step<StepsState>("name", state)

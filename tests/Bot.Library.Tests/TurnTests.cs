@@ -1,4 +1,7 @@
 using Bot.Library.Abstractions;
+using Bot.Library.Models;
+using Bot.Library.Stubs;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Bot.Library.Tests;
 
@@ -77,7 +80,7 @@ public class TurnTests
         await _host.SendAsync("start steps");
         Assert.Equal("Name?", _host.LastReply);
         var waiting = await _host.ConversationAsync();
-        Assert.Equal(("steps", 1), (waiting!.DialogKey, waiting.DialogStep));
+        Assert.Equal(("steps", 1, (string?)null), (waiting!.DialogKey, waiting.DialogStep, waiting.StateData));
 
         await _host.SendAsync("Bea");
         Assert.Equal("City?", _host.LastReply);
@@ -88,6 +91,35 @@ public class TurnTests
         Assert.Equal("Bea from Oslo", _host.LastReply);
         var ended = await _host.ConversationAsync();
         Assert.Equal((null, 0, null), (ended!.DialogKey, ended.DialogStep, ended.StateData));
+    }
+
+    [Fact]
+    public async Task TurnsOfOneUserFromTwoChatsRunOneAfterTheOther()
+    {
+        var conversations = new InMemoryConversationStore();
+        var host = new TestHost(before: services => services.AddSingleton<IConversationStore>(new SlowLoads(conversations)));
+        await host.SendAsync("start steps");
+
+        await Task.WhenAll(host.SendAsync("Bea"), host.SendAsync("Oslo", chatId: -100));
+
+        Assert.Single(host.Telegram.Messages, m => m.Text == "City?");
+        Assert.Equal("Bea from Oslo", host.LastReply);
+        Assert.Null((await conversations.GetAsync(TestHost.BotId, TestHost.UserId.ToString()))!.DialogKey);
+    }
+
+    /// <summary>Waits after each load, so two turns let in together both read the same record.</summary>
+    private sealed class SlowLoads(IConversationStore inner) : IConversationStore
+    {
+        public async Task<ConversationState?> GetAsync(string botId, string userId, CancellationToken cancellationToken = default)
+        {
+            var conversation = await inner.GetAsync(botId, userId, cancellationToken);
+            await Task.Delay(100, cancellationToken);
+            return conversation;
+        }
+
+        public Task<ConversationState> InsertAsync(ConversationState conversation, CancellationToken cancellationToken = default) => inner.InsertAsync(conversation, cancellationToken);
+        public Task UpdateAsync(ConversationState conversation, CancellationToken cancellationToken = default) => inner.UpdateAsync(conversation, cancellationToken);
+        public Task DeleteAsync(ConversationState conversation, CancellationToken cancellationToken = default) => inner.DeleteAsync(conversation, cancellationToken);
     }
 
     [Fact]
