@@ -18,25 +18,25 @@ namespace Bot.Library;
 /// </summary>
 public abstract class BotController
 {
-    private readonly BotDependencies _ct;
+    private readonly BotDependencies _deps;
 
     /* Logging */
     protected ILogger L { get; }
 
     /// <summary>The name this bot was configured with.</summary>
-    public string BotName => _ct.Options.BotName;
+    public string BotName => _deps.Options.BotName;
 
     /// <summary>The identifier this bot runs under, scoping every row it owns. Required, since one
     /// database holds several bots.</summary>
-    public string BotId => _ct.Options.BotId;
+    public string BotId => _deps.Options.BotId;
 
-    protected IBotMessenger Bot => _ct.Messenger;
+    protected IBotMessenger Bot => _deps.Messenger;
     protected Dictionary<string, Command> Commands { get; }
 
     protected BotController(BotDependencies deps)
     {
-        _ct = deps;
-        L = _ct.LoggerFactory.CreateLogger(typeof(BotController));
+        _deps = deps;
+        L = _deps.LoggerFactory.CreateLogger(typeof(BotController));
         // Lookups ignore case, so "/Start" and "/start" find the same command.
         Commands = new Dictionary<string, Command>(StringComparer.OrdinalIgnoreCase);
     }
@@ -68,7 +68,7 @@ public abstract class BotController
 
         // One turn at a time per user, whose conversation it is in any chat: loading, dialog
         // processing and saving all run under the lock, so two updates cannot interleave its state.
-        using (await _ct.Locks.AcquireAsync(message.From.Id, cancellationToken))
+        using (await _deps.Locks.AcquireAsync(message.From.Id, cancellationToken))
         {
             /* Hoisted so the outer finally can persist the turn even when loading the
                conversation itself is what throws. */
@@ -100,7 +100,7 @@ public abstract class BotController
                     var dialogKey = await FindDialogKeyAsync(message, userInfo);
                     if (dialogKey is not null)
                     {
-                        await conversation.SetDialog(_ct.Dialogs.Create(dialogKey));
+                        await conversation.SetDialog(_deps.Dialogs.Create(dialogKey));
                     }
                 }
 
@@ -145,7 +145,7 @@ public abstract class BotController
 
         var chatId = query.Message.Chat.Id;
 
-        using (await _ct.Locks.AcquireAsync(query.From.Id, cancellationToken))
+        using (await _deps.Locks.AcquireAsync(query.From.Id, cancellationToken))
         {
             /* Hoisted so the outer finally can persist the turn even when loading the
                conversation itself is what throws. */
@@ -219,7 +219,7 @@ public abstract class BotController
     /// <summary>Logs a handler failure and tells the chat about it. The giving-away of detail lives in
     /// <see cref="FailureReporter"/>, so a root and a domain talk about failure in the same terms.</summary>
     private Task reportFailureAsync(long chatId, Exception cause, UserInfo? userInfo, CancellationToken cancellationToken)
-        => FailureReporter.ReportAsync(cause, L, Bot, _ct.Text, BotTextContext.For(userInfo), chatId, "Turn", _ct.Options.VerboseErrors, cancellationToken);
+        => FailureReporter.ReportAsync(cause, L, Bot, _deps.Text, BotTextContext.For(userInfo), chatId, "Turn", _deps.Options.VerboseErrors, cancellationToken);
 
     /// <summary>Ends a turn whose dialog ran: a dialog still waiting for input is persisted, so the
     /// next update can take it on; any other is removed.</summary>
@@ -242,7 +242,7 @@ public abstract class BotController
             if (conversation?.IsDirty == true)
             {
                 L.LogTrace("Saving dirty conversation {ConversationId} for bot {BotId}", conversation.ID, conversation.BotId);
-                await _ct.Conversations.UpdateAsync(conversation, cancellationToken);
+                await _deps.Conversations.UpdateAsync(conversation, cancellationToken);
                 // Marked clean only after a successful write, so a failed write leaves the object
                 // dirty.
                 conversation.MakeClean();
@@ -250,7 +250,7 @@ public abstract class BotController
             if (userInfo?.IsDirty == true)
             {
                 L.LogTrace("Saving dirty user {UserId} ({FirstName})", userInfo.ID, userInfo.FirstName);
-                await _ct.Users.UpdateAsync(userInfo, cancellationToken);
+                await _deps.Users.UpdateAsync(userInfo, cancellationToken);
                 userInfo.MakeClean();
             }
         }
@@ -286,7 +286,7 @@ public abstract class BotController
             return false;   /* Unknown or unregistered command — let dialogs handle it */
 
         /* Commands answer through the same text table the dialogs do. */
-        command.Text = _ct.Text;
+        command.Text = _deps.Text;
 
         /* The command receives the whole lowercased text, arguments included */
         var text = await command.Execute(userInfo, conversation, raw.ToLowerInvariant(), cancellationToken);
@@ -321,12 +321,12 @@ public abstract class BotController
     {
         // The numeric platform ID in decimal text form is the user's key in the store.
         var userId = user.Id.ToString();
-        var userInfo = await _ct.Users.GetAsync(userId, cancellationToken);
+        var userInfo = await _deps.Users.GetAsync(userId, cancellationToken);
 
         if (userInfo is null)
         {
             /* Fresh user: insert with defaults. */
-            userInfo = await _ct.Users.InsertAsync(new UserInfo
+            userInfo = await _deps.Users.InsertAsync(new UserInfo
             {
                 ID = userId,
                 FirstName = user.FirstName,
@@ -355,7 +355,7 @@ public abstract class BotController
     private async Task<ConversationState> loadConversationAsync(UserInfo userInfo, long chatId, CancellationToken cancellationToken)
     {
         /* BotId from engine options; UserId and ChatId injected from the update. */
-        var conversation = await _ct.Conversations.GetAsync(BotId, userInfo.ID, cancellationToken);
+        var conversation = await _deps.Conversations.GetAsync(BotId, userInfo.ID, cancellationToken);
 
         if (conversation is null)
         {
@@ -367,7 +367,7 @@ public abstract class BotController
             };
             // A new conversation has no dialog to resume, so it is returned without the resume
             // step.
-            return await _ct.Conversations.InsertAsync(conversation, cancellationToken);
+            return await _deps.Conversations.InsertAsync(conversation, cancellationToken);
         }
 
         /* Refresh the chat from the update. */
@@ -390,11 +390,11 @@ public abstract class BotController
         if (hasGoneStale(conversation))
         {
             L.LogInformation("Dialog {DialogKey} on conversation {ConversationId} was last touched {LastModified:u}, beyond the {DialogTimeout} timeout; starting over",
-                conversation.DialogKey, conversation.ID, conversation.LastModified, _ct.Options.DialogTimeout);
+                conversation.DialogKey, conversation.ID, conversation.LastModified, _deps.Options.DialogTimeout);
 
             await conversation.RemoveDialog();
             // The reset notice cannot fail the turn; a send failure is only logged.
-            await tryNotifyAsync(chatId, _ct.Text.StaleDialogReset(BotTextContext.For(userInfo)), cancellationToken);
+            await tryNotifyAsync(chatId, _deps.Text.StaleDialogReset(BotTextContext.For(userInfo)), cancellationToken);
             return;
         }
 
@@ -402,7 +402,7 @@ public abstract class BotController
         {
             // A dialog key that no longer resolves, or a dialog that fails to rebuild, resets the
             // conversation rather than failing the update.
-            await conversation.SetDialog(_ct.Dialogs.Create(conversation.DialogKey!));
+            await conversation.SetDialog(_deps.Dialogs.Create(conversation.DialogKey!));
             conversation.InstantiateDialog();
         }
         catch (Exception ex)
@@ -416,7 +416,7 @@ public abstract class BotController
     /// <summary>True when a <c>DialogTimeout</c> is configured and the conversation was last modified
     /// longer ago than it.</summary>
     private bool hasGoneStale(ConversationState conversation)
-        => _ct.Options.DialogTimeout is { } timeout && (DateTime.UtcNow - conversation.LastModified) > timeout;
+        => _deps.Options.DialogTimeout is { } timeout && (DateTime.UtcNow - conversation.LastModified) > timeout;
 
     /// <summary>Sends a note to the chat, logging and swallowing any failure.</summary>
     private async Task tryNotifyAsync(long chatId, string text, CancellationToken cancellationToken)
