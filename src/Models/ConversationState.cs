@@ -25,8 +25,7 @@ public class ConversationState : ITimestamped, INotifyPropertyChanged
 
             var before = BotId;
             _botId = value;
-            var after = BotId;
-            OnPropertyChanged(nameof(BotId), before, after);
+            OnPropertyChanged(nameof(BotId), before, BotId);
         }
     }
     private string _userId = string.Empty;
@@ -43,8 +42,7 @@ public class ConversationState : ITimestamped, INotifyPropertyChanged
 
             var before = UserId;
             _userId = value;
-            var after = UserId;
-            OnPropertyChanged(nameof(UserId), before, after);
+            OnPropertyChanged(nameof(UserId), before, UserId);
         }
     }
 
@@ -62,8 +60,7 @@ public class ConversationState : ITimestamped, INotifyPropertyChanged
 
             var before = ChatId;
             _chatId = value;
-            var after = ChatId;
-            OnPropertyChanged(nameof(ChatId), before, after);
+            OnPropertyChanged(nameof(ChatId), before, ChatId);
         }
     }
 
@@ -151,8 +148,7 @@ public class ConversationState : ITimestamped, INotifyPropertyChanged
 
             var before = DialogKey;
             _dialogKey = value;
-            var after = DialogKey;
-            OnPropertyChanged(nameof(DialogKey), before, after);
+            OnPropertyChanged(nameof(DialogKey), before, DialogKey);
         }
     }
 
@@ -237,8 +233,7 @@ public class ConversationState : ITimestamped, INotifyPropertyChanged
 
             var before = DialogStep;
             _dialogStep = value;
-            var after = DialogStep;
-            OnPropertyChanged(nameof(DialogStep), before, after);
+            OnPropertyChanged(nameof(DialogStep), before, DialogStep);
         }
     }
 
@@ -256,8 +251,7 @@ public class ConversationState : ITimestamped, INotifyPropertyChanged
 
             var before = StateData;
             _stateData = value;
-            var after = StateData;
-            OnPropertyChanged(nameof(StateData), before, after);
+            OnPropertyChanged(nameof(StateData), before, StateData);
         }
     }
 }

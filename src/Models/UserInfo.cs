@@ -24,8 +24,7 @@ public class UserInfo : ITimestamped, INotifyPropertyChanged
 
             var before = Email;
             _email = value;
-            var after = Email;
-            OnPropertyChanged(nameof(Email), before, after);
+            OnPropertyChanged(nameof(Email), before, Email);
         }
     }
 
@@ -43,8 +42,7 @@ public class UserInfo : ITimestamped, INotifyPropertyChanged
 
             var before = UserName;
             _userName = value;
-            var after = UserName;
-            OnPropertyChanged(nameof(UserName), before, after);
+            OnPropertyChanged(nameof(UserName), before, UserName);
         }
     }
 
@@ -62,8 +60,7 @@ public class UserInfo : ITimestamped, INotifyPropertyChanged
 
             var before = FirstName;
             _firstName = value;
-            var after = FirstName;
-            OnPropertyChanged(nameof(FirstName), before, after);
+            OnPropertyChanged(nameof(FirstName), before, FirstName);
         }
     }
 
@@ -84,8 +81,7 @@ public class UserInfo : ITimestamped, INotifyPropertyChanged
             // Setting null on an empty name still marks it dirty, because the comparison runs
             // against null.
             _lastName = value ?? string.Empty;
-            var after = LastName;
-            OnPropertyChanged(nameof(LastName), before, after);
+            OnPropertyChanged(nameof(LastName), before, LastName);
         }
     }
 
@@ -103,8 +99,7 @@ public class UserInfo : ITimestamped, INotifyPropertyChanged
 
             var before = NickName;
             _nickName = value;
-            var after = NickName;
-            OnPropertyChanged(nameof(NickName), before, after);
+            OnPropertyChanged(nameof(NickName), before, NickName);
         }
     }
 
@@ -138,8 +133,7 @@ public class UserInfo : ITimestamped, INotifyPropertyChanged
 
             var before = LastModifiedByBot;
             _lastModifiedByBot = value;
-            var after = LastModifiedByBot;
-            OnPropertyChanged(nameof(LastModifiedByBot), before, after);
+            OnPropertyChanged(nameof(LastModifiedByBot), before, LastModifiedByBot);
         }
     }
 
@@ -161,8 +155,7 @@ public class UserInfo : ITimestamped, INotifyPropertyChanged
 
             var before = Blocked;
             _blocked = value;
-            var after = Blocked;
-            OnPropertyChanged(nameof(Blocked), before, after);
+            OnPropertyChanged(nameof(Blocked), before, Blocked);
         }
     }
 
@@ -183,8 +176,7 @@ public class UserInfo : ITimestamped, INotifyPropertyChanged
 
             var before = BlockedAt;
             _blockedAt = value;
-            var after = BlockedAt;
-            OnPropertyChanged(nameof(BlockedAt), before, after);
+            OnPropertyChanged(nameof(BlockedAt), before, BlockedAt);
         }
     }
 
@@ -205,8 +197,7 @@ public class UserInfo : ITimestamped, INotifyPropertyChanged
 
             var before = BlockedBy;
             _blockedBy = value;
-            var after = BlockedBy;
-            OnPropertyChanged(nameof(BlockedBy), before, after);
+            OnPropertyChanged(nameof(BlockedBy), before, BlockedBy);
         }
     }
 
@@ -227,8 +218,7 @@ public class UserInfo : ITimestamped, INotifyPropertyChanged
 
             var before = BlockedReason;
             _blockedReason = value;
-            var after = BlockedReason;
-            OnPropertyChanged(nameof(BlockedReason), before, after);
+            OnPropertyChanged(nameof(BlockedReason), before, BlockedReason);
         }
     }
 
@@ -249,8 +239,7 @@ public class UserInfo : ITimestamped, INotifyPropertyChanged
 
             var before = LanguageCode;
             _languageCode = value;
-            var after = LanguageCode;
-            OnPropertyChanged(nameof(LanguageCode), before, after);
+            OnPropertyChanged(nameof(LanguageCode), before, LanguageCode);
         }
     }
 
