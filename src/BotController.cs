@@ -435,7 +435,7 @@ public abstract class BotController
     protected virtual Task GenericCallback(CallbackQuery query) => Task.CompletedTask;
 
     /// <summary>
-    /// Not called anywhere shown here; subclasses may call or override it.
+    /// Not called by the library itself; subclasses may call or override it.
     /// </summary>
     protected virtual void LogMessage(Message message)
     {

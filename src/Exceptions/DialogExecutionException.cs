@@ -1,7 +1,7 @@
 namespace Bot.Library.Exceptions;
 
 /// <summary>
-/// Declared in the Exceptions namespace even though the file sits among the dialogs.
+/// Thrown to stop a dialog on purpose; its message is shown to the chat as it is.
 /// </summary>
 public class DialogExecutionException : Exception
 {
